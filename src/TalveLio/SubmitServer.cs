@@ -667,7 +667,7 @@ namespace TalveLio
                                         over.BeginText();
                                                                 over.SetFontAndSize(bf, 12);
                                                                 over.SetTextMatrix(doc.PageSize.Width -580, 25);
-                                                                over.SetColorFill(iTextSharp.text.Color.GRAY);
+                                                                over.SetColorFill(iTextSharp.text.BaseColor.Gray);
                                                                 over.ShowText("This form is filled by the trial version of LorlaDex Form Filler (http://www.vendor.example), ");
                                                                 over.SetTextMatrix(doc.PageSize.Width -580, 10);
                                                                 over.ShowText("you may buy an unlock key to remove this remark.");
