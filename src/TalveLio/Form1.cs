@@ -69,6 +69,9 @@ namespace TalveLio
 		static void Main()
 		{
 			Application.Run(new Form1());
+			// Mono aborts the server thread at exit, whose catch would then wait on a message box:
+			// end here, as Windows ends background threads
+			Environment.Exit(0);
 		}
 
 		/// <summary>
