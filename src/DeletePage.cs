@@ -739,12 +739,14 @@ namespace TalveLio
                     }
 
 
+                    FileStream fsDst = new FileStream(textBoxDstPath.Text, FileMode.Create, FileAccess.Write);
                     PdfStamper stamper = new PdfStamper(reader,
-                            new FileStream(textBoxDstPath.Text, FileMode.Create, FileAccess.Write));
+                            fsDst);
 
                     reader.SelectPages(selectedPage);
 
                     stamper.Close();
+                    fsDst.Close();
 
                     this.Cursor = Cursors.Default;
                     form2Result.LoadPDFFile(textBoxDstPath.Text);
@@ -862,12 +864,14 @@ namespace TalveLio
 
                         decProc.Close();
                     }
+                    FileStream fsDst = new FileStream(textBoxDstPath.Text, FileMode.Create, FileAccess.Write);
                     PdfStamper stamper = new PdfStamper(reader,
-                            new FileStream(textBoxDstPath.Text, FileMode.Create, FileAccess.Write));
+                            fsDst);
 
                     reader.SelectPages(selectedPage);
 
                     stamper.Close();
+                    fsDst.Close();
 
                     this.Cursor = Cursors.Default;
                     form2Result.LoadPDFFile(textBoxDstPath.Text);

@@ -634,8 +634,6 @@ namespace TalveLio
                     if(SavePDF()) {
                     //Open the PDF file for filling out
                         
-                        Assembly asm = Assembly.Load("iTextAsian");
-                        Assembly asm1 = Assembly.Load("iTextAsianCmaps");
                         BaseFont.AddToResourceSearch("iTextAsian.dll");
                         BaseFont.AddToResourceSearch("iTextAsianCmaps.dll");
                         BaseFont font = BaseFont.CreateFont("STSong-Light", "UniGB-UCS2-H", true);
@@ -654,7 +652,8 @@ namespace TalveLio
 
 
                         reader = new PdfReader(newFName);
-                        stamper = new PdfStamper(reader,new FileStream(Saved_Form_FileName,FileMode.Create,FileAccess.Write));
+                        FileStream fsForm = new FileStream(Saved_Form_FileName,FileMode.Create,FileAccess.Write);
+                        stamper = new PdfStamper(reader,fsForm);
                         
                         if(bTrialVersion) {
                                     
@@ -702,6 +701,7 @@ namespace TalveLio
                         }
 
                         stamper.Close();
+                        fsForm.Close();
                         doc.Close();
                                         
                         bPreview = (bool)mainForm.Invoke(new GetPreviewDelegate(GetPreview));
