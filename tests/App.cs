@@ -19,6 +19,7 @@ static class App
 	public static string PasswordAnswer;
 	public static string SaveAsAnswer;
 	static Form1 main;
+	const string GhostscriptKey = "Software\\GPL Ghostscript\\8.56";
 
 	// The main window, started on first use as Main starts it
 	public static Form1 Main
@@ -35,8 +36,16 @@ static class App
 
 	static void Start()
 	{
-		// as Form1.Main does, so that the test host's exit does not wait on the server thread
-		AppDomain.CurrentDomain.ProcessExit += (s, e) => Environment.Exit(0);
+		// The program runs pdftk and reads the templates beside a registered Ghostscript, else beside
+		// the running exe, which here is the test host: register the tests' folder for the run
+		Microsoft.Win32.Registry.LocalMachine.CreateSubKey(GhostscriptKey).SetValue("GS_DLL",
+			Path.Combine(Path.GetDirectoryName(typeof(App).Assembly.Location), "gsdll32.dll"));
+		// then end as Form1.Main does, so that the test host's exit does not wait on the server thread
+		AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+		{
+			Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(GhostscriptKey);
+			Environment.Exit(0);
+		};
 		ManualResetEvent ready = new ManualResetEvent(false);
 		Thread ui = new Thread(() =>
 		{
