@@ -85,7 +85,9 @@ static class App
 
 	public static object Field(object o, string name)
 	{
-		return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+		Type type = o.GetType();
+		while (type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) == null) type = type.BaseType;
+		return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
 	}
 
 	public static void Call(object o, string name)
@@ -164,11 +166,20 @@ static class App
 		return path;
 	}
 
-	public static string PageText(string path, int page)
+	// A one-page form with the text fields Name and City
+	public static string MakeForm(string name)
 	{
-		PdfReader reader = new PdfReader(path);
-		string text = System.Text.Encoding.ASCII.GetString(reader.GetPageContent(page));
-		reader.Close();
-		return text;
+		string path = TempPath(name);
+		Document doc = new Document();
+		PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(path, FileMode.Create));
+		doc.Open();
+		doc.Add(new Paragraph("Form"));
+		string[] fields = { "Name", "City" };
+		for (int i = 0; i < fields.Length; i++)
+		{
+			writer.AddAnnotation(new TextField(writer, new Rectangle(100, 700 - 40 * i, 300, 720 - 40 * i), fields[i]).GetTextField());
+		}
+		doc.Close();
+		return path;
 	}
 }

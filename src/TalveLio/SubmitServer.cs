@@ -229,6 +229,8 @@ namespace TalveLio
         }
 
         private string URLtoPath(string szInputString, string driveName) {
+            // no drive letter (Mono on Linux): the path itself, less the ':' that RunServer put after its first folder
+            if (szInputString.IndexOf(":\\") != 1) return "/" + szInputString.Replace(":\\", "/").Replace("\\", "/").TrimStart('/');
                 
             string newString = szInputString.Replace("\\", "/");
             string newString2 = newString.Remove(0,2);
