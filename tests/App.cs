@@ -85,9 +85,12 @@ static class App
 
 	public static object Field(object o, string name)
 	{
-		Type type = o.GetType();
-		while (type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) == null) type = type.BaseType;
-		return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+		FieldInfo field = null;
+		for (Type type = o.GetType(); field == null; type = type.BaseType)
+		{
+			field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+		}
+		return field.GetValue(o);
 	}
 
 	public static void Call(object o, string name)

@@ -68,11 +68,6 @@ public class SubmitServerTests
 			+ "\"/><fields><field name=\"Name\"><value>Ada</value></field><field name=\"City\"><value>" + city + "</value></field></fields></xfdf>";
 	}
 
-	static string Status()
-	{
-		return ((Control)App.Field(App.Main, "statusBar1")).Text;
-	}
-
 	[Fact]
 	public void AnFdfSubmissionIsSavedWithTheOriginalsPathAndWithoutUFAndMailed()
 	{
@@ -94,7 +89,7 @@ public class SubmitServerTests
 		}
 		Assert.Equal("%FDF-1.2\n1 0 obj\n<< /FDF << /Fields [<< /T (Name) /V (Ada) >> << /T (City) /V (Tallinn) >>] /F(" + form
 			+ ")  >> >>\nendobj\ntrailer\n<< /Root 1 0 R >>\n%%EOF", File.ReadAllText(saved, Latin1));
-		Assert.Equal("File: \"" + saved + "\" successfully saved", Status());
+		Assert.Equal("File: \"" + saved + "\" successfully saved", ((Control)App.Field(App.Main, "statusBar1")).Text);
 		Assert.Contains("MAPI: new mail with attachment " + saved, mail.ToString());
 	}
 
