@@ -143,6 +143,23 @@ static class App
 		foreach (Form f in Application.OpenForms) if (f.Visible) yield return f;
 	}
 
+	// Another PDF viewer registered in Reader's place while the action runs, as its installer would
+	public static void WithAnotherViewer(Action action)
+	{
+		Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("AcroExch.Document.7\\shell\\open\\command", true);
+		object reader = key.GetValue("");
+		key.SetValue("", "\"/usr/bin/xdg-open\" \"%1\"");
+		try
+		{
+			action();
+		}
+		finally
+		{
+			key.SetValue("", reader);
+			key.Close();
+		}
+	}
+
 	public static string TempPath(string name)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "talvelio-tests");

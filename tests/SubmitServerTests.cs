@@ -94,6 +94,34 @@ public class SubmitServerTests
 	}
 
 	[Fact]
+	public void WithAnotherViewerRegisteredAnFdfIsSavedWithoutAPreview()
+	{
+		string form = App.MakeForm("form.pdf"), saved = App.TempPath("other-viewer.fdf");
+		string tmp = Open(form);
+		Option("menuFDF");
+		App.WithAnotherViewer(() => Submit(Fdf(tmp), saved));
+		Assert.Equal("File: \"" + saved + "\" successfully saved", ((Control)App.Field(App.Main, "statusBar1")).Text);
+	}
+
+	[Fact]
+	public void SubmissionsThatCannotBeReadAreReportedAndTheServerTakesTheNext()
+	{
+		string form = App.MakeForm("form.pdf"), saved = App.TempPath("next.fdf");
+		string tmp = Open(form);
+		App.Messages.Clear();
+		// an XFDF without its XML declaration, to fill the form; an FDF that names no temp copy
+		Option("menuPDF");
+		string xfdf = Xfdf(tmp, "Tallinn");
+		Submit(xfdf.Substring(xfdf.IndexOf('\n') + 1), null);
+		Option("menuFDF");
+		Submit(Fdf(form), null);
+		Submit(Fdf(tmp), saved);
+		Assert.True(File.Exists(saved));
+		Assert.StartsWith("System.ArgumentOutOfRangeException", App.Messages[0]);
+		Assert.Equal(new[] { "Invalid File Name." }, App.Messages.GetRange(1, App.Messages.Count - 1).ToArray());
+	}
+
+	[Fact]
 	public void AnXfdfSubmissionIsSavedAsXfdfAndOffBecomesZeroForConvertedForms()
 	{
 		string form = App.MakeForm("poll_ConvertFormButton.pdf"), saved = App.TempPath("poll.xfdf");

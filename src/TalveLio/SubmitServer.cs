@@ -103,18 +103,22 @@ namespace TalveLio
             
             RegistryKey skey = Registry.ClassesRoot;
             skey = skey.OpenSubKey("AcroExch.Document.7\\shell\\open\\command", false);
+            if (skey == null) return thePath;
             strTempPath= skey.GetValue("").ToString();
             string strFilePath = strTempPath.Remove(0, 1);
             int pos = strFilePath.IndexOf(AdobeExe);
             if (pos < 0) {
                 skey = Registry.ClassesRoot;
                 skey = skey.OpenSubKey("AcroExch.Document.7\\shell\\read\\command", false);
+                if (skey == null) return thePath;
                 strTempPath = skey.GetValue("").ToString();
                 strFilePath = strTempPath.Remove(0, 1);
                 pos = strFilePath.IndexOf(AdobeExe);
             }
-            thePath = strFilePath.Remove(pos, strFilePath.Length - pos);
-            thePath += AdobeExe;
+            if (pos >= 0) {
+                thePath = strFilePath.Remove(pos, strFilePath.Length - pos);
+                thePath += AdobeExe;
+            }
 
             skey.Close();
 
@@ -513,10 +517,11 @@ namespace TalveLio
         public void RunServer() {
 
             int iCnt = 1;
+            TcpListener myList = null;
             try {
                     IPAddress ipAd = IPAddress.Parse("127.0.0.1");
                     
-                    TcpListener myList=new TcpListener(ipAd, 50000);
+                    myList=new TcpListener(ipAd, 50000);
                     myList.Start();
 
                     while(true) {
@@ -531,6 +536,7 @@ namespace TalveLio
                                 }
                                 
                                 Socket s = myList.AcceptSocket();
+                                try {
                                 NetworkStream ns = new NetworkStream(s);
 
                                 BinaryReader h = new BinaryReader(ns, Encoding.GetEncoding("iso-8859-1"));
@@ -567,7 +573,8 @@ namespace TalveLio
                                 if(isEOFFDF) {
                                         
                                         int iPos = hs.IndexOf(@"/F(");
-                                        int iPos2 = hs.IndexOf(".tmp", iPos);
+                                        int iPos2 = iPos < 0 ? -1 : hs.IndexOf(".tmp", iPos);
+                                        if (iPos2 < 0) { s.Close(); ShowFileNameError(); continue; }
                                         string back2 = hs.Substring(iPos + @"/F(".Length + 1, iPos2 + 4 - (iPos + @"/F(".Length + 1 ));
                                         back2 = back2.Replace("/", "\\");
                                         int iPos3 = back2.IndexOf("\\");
@@ -593,6 +600,7 @@ namespace TalveLio
 
                                         int iPos = hs.IndexOf(@"f href=""");
                                         int iPos2 = hs.IndexOf(".tmp");
+                                        if (iPos < 0 || iPos2 < 0) { s.Close(); ShowFileNameError(); continue; }
                                         string back2 = hs.Substring(iPos + @"f href=""".Length + 1, iPos2 + 4 - (iPos + @"f href=""".Length + 1 ));
                                         back2 = back2.Replace("/", "\\");
                                         int iPos3 = back2.IndexOf("\\");
@@ -623,8 +631,10 @@ namespace TalveLio
                                 ns.Close();
                                 s.Close();
                                 iCnt++;
+                                } catch (Exception exe) { s.Close(); MessageBox.Show(exe.ToString()); }
                     }
             } catch (Exception exe) { MessageBox.Show(exe.ToString()); }
+            finally { if (myList != null) myList.Stop(); }
         }
 
         private void AfterSubmitFormOrFlattenForm(string fname, string XFDFTempFileName) {
