@@ -369,7 +369,7 @@ namespace TalveLio
             string res;
             string strPos = "Acrobat 5.0";
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.ClassesRoot;
-            key = key.OpenSubKey(@"AcroExch.Document\shell\open\command", true);
+            key = key.OpenSubKey(@"AcroExch.Document\shell\open\command", false);
             if (key != null)
             {
                 res = key.GetValue("").ToString();
@@ -412,13 +412,13 @@ namespace TalveLio
             string szPath = "";
 
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
-            key = key.OpenSubKey(@"Software\GPL Ghostscript\8.56", true);
+            key = key.OpenSubKey(@"Software\GPL Ghostscript\8.56", false);
             if(key!= null)
             {
                 res = key.GetValue("GS_DLL").ToString();
                 String iRes = res;
                 int iPos = iRes.IndexOf(strPos);
-                szPath = iRes.Remove(iPos, iRes.Length - iPos);
+                if (iPos >= 0) szPath = iRes.Remove(iPos, iRes.Length - iPos);
                 key.Close();
             }
             return szPath;
@@ -474,7 +474,7 @@ namespace TalveLio
             
             for (int i = 0; i < split.Length; i++)
             {
-                if (split[i].IndexOf("-") > 0)
+                if (split[i].IndexOf("-") >= 0)
                 {
                     string str;
                     int start;
@@ -487,6 +487,11 @@ namespace TalveLio
                     start = split[i].IndexOf("-");
                     len = split[i].Length;
                     end = len - start - 1;
+                    if (IsNumeric(str) == false || IsNumeric(split[i].Substring(start + 1, end)) == false)
+                    {
+                        MessageBox.Show(m_ResourceManager.GetString("MsgInvalidPage"), szTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        return null;
+                    }
                     pagestart = Convert.ToInt32(str);
                     str = split[i].Substring(start + 1, end).ToString();
                     pageend = Convert.ToInt32(str);
@@ -619,7 +624,6 @@ namespace TalveLio
                 {
                     return;
                 }
-                File.Delete(textBoxDstPath.Text);
             }
             //checking if the delete page is checked
             if (radioButtonDelete.Checked == true)
@@ -726,19 +730,31 @@ namespace TalveLio
                         decProc.StartInfo.RedirectStandardOutput = true;
                         decProc.StartInfo.RedirectStandardError = true;
                         decProc.StartInfo.CreateNoWindow = true;
-                        decProc.Start();
+                        try
+                        {
+                            decProc.Start();
 
-                        this.Cursor = Cursors.WaitCursor;
+                            this.Cursor = Cursors.WaitCursor;
 
-                        decProc.StandardOutput.ReadToEnd();
-                        decProc.WaitForExit();
+                            decProc.StandardOutput.ReadToEnd();
+                            decProc.WaitForExit();
 
-                        reader = new PdfReader(decTemp);
+                            reader = new PdfReader(decTemp);
+                        }
+                        catch
+                        {
+                            // pdftk is missing or failed, as on a wrong password, and wrote no output
+                            MessageBox.Show(m_ResourceManager.GetString("MsgFailConvert"), szTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            this.Cursor = Cursors.Default;
+                            reader.Close();
+                            return;
+                        }
 
                         decProc.Close();
                     }
 
 
+                    File.Delete(textBoxDstPath.Text);
                     FileStream fsDst = new FileStream(textBoxDstPath.Text, FileMode.Create, FileAccess.Write);
                     PdfStamper stamper = new PdfStamper(reader,
                             fsDst);
@@ -854,16 +870,28 @@ namespace TalveLio
                         decProc.StartInfo.RedirectStandardOutput = true;
                         decProc.StartInfo.RedirectStandardError = true;
                         decProc.StartInfo.CreateNoWindow = true;
-                        decProc.Start();
-                        this.Cursor = Cursors.WaitCursor;
+                        try
+                        {
+                            decProc.Start();
+                            this.Cursor = Cursors.WaitCursor;
 
-                        decProc.StandardOutput.ReadToEnd();
-                        decProc.WaitForExit();
+                            decProc.StandardOutput.ReadToEnd();
+                            decProc.WaitForExit();
 
-                        reader = new PdfReader(decTemp);
+                            reader = new PdfReader(decTemp);
+                        }
+                        catch
+                        {
+                            // pdftk is missing or failed, as on a wrong password, and wrote no output
+                            MessageBox.Show(m_ResourceManager.GetString("MsgFailConvert"), szTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            this.Cursor = Cursors.Default;
+                            reader.Close();
+                            return;
+                        }
 
                         decProc.Close();
                     }
+                    File.Delete(textBoxDstPath.Text);
                     FileStream fsDst = new FileStream(textBoxDstPath.Text, FileMode.Create, FileAccess.Write);
                     PdfStamper stamper = new PdfStamper(reader,
                             fsDst);

@@ -83,18 +83,20 @@ public class PageSelectionTests
 	public void ConfirmRefusesEmptyRangesPagesOutOfRangeAndTheInputAsOutput()
 	{
 		string input = App.MakePdf("five.pdf", 5), output = App.TempPath("five-refused.pdf");
+		File.WriteAllText(output, "kept");
 		App.Run(() =>
 		{
+			// replacing the output is confirmed each time, and a refusal keeps it
 			Confirm(Open(input, output), "radioButtonDelete", "textBoxDeleteRange", "");
-			Assert.Equal(Text("MsgPageDelete"), App.Messages[0]);
+			Assert.Equal(new[] { Text("ReplaceDest"), Text("MsgPageDelete") }, App.Messages.ToArray());
 			Confirm(Open(input, output), "radioButtonSelect", "textBoxSelectRange", "");
-			Assert.Equal(Text("MsgPageSelect"), App.Messages[0]);
+			Assert.Equal(Text("MsgPageSelect"), App.Messages[1]);
 			Confirm(Open(input, output), "radioButtonDelete", "textBoxDeleteRange", "7");
-			Assert.Equal(Text("MsgOutRange"), App.Messages[0]);
-			Assert.False(File.Exists(output));
+			Assert.Equal(Text("MsgOutRange"), App.Messages[1]);
 			Confirm(Open(input, input), "radioButtonDelete", "textBoxDeleteRange", "1");
 			Assert.Equal(new[] { Text("MsgDeplicate") }, App.Messages.ToArray());
 		});
+		Assert.Equal("kept", File.ReadAllText(output));
 	}
 
 	[Fact]
@@ -106,7 +108,9 @@ public class PageSelectionTests
 			Assert.Equal(new string[] { null, "Y", null, "Y", "Y", null }, dlg.Action(new[] { "1", "3-4" }, 5));
 			Assert.Null(dlg.Action(new[] { "4-6" }, 5));
 			Assert.Null(dlg.Action(new[] { "a" }, 5));
-			Assert.Equal(new[] { Text("MsgOutRange"), Text("MsgInvalidPage") }, App.Messages.ToArray());
+			Assert.Null(dlg.Action(new[] { "3-" }, 5));
+			Assert.Null(dlg.Action(new[] { "-3" }, 5));
+			Assert.Equal(new[] { Text("MsgOutRange"), Text("MsgInvalidPage"), Text("MsgInvalidPage"), Text("MsgInvalidPage") }, App.Messages.ToArray());
 			dlg.Close();
 		});
 	}
@@ -124,6 +128,10 @@ public class PageSelectionTests
 	public void APdfWithOnlyAnOwnerPasswordIsDecryptedByPdftkAndConverted()
 	{
 		string input = App.MakePdf("owner-only.pdf", 3, null, "owner"), output = App.TempPath("owner-only-2.pdf");
+		App.PasswordAnswer = "wrong";
+		App.Run(() => Confirm(Open(input, output), "radioButtonSelect", "textBoxSelectRange", "3"));
+		Assert.Equal(new[] { Text("MsgFailConvert") }, App.Messages.ToArray());
+		Assert.False(File.Exists(output));
 		App.PasswordAnswer = "owner";
 		App.Run(() => Confirm(Open(input, output), "radioButtonSelect", "textBoxSelectRange", "3"));
 		AssertOutput(output, null, 3);
