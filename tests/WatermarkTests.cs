@@ -56,6 +56,14 @@ public class WatermarkTests
 	}
 
 	[Fact]
+	public void WithAnotherViewerRegisteredTheWatermarkIsStampedWithoutAPreview()
+	{
+		string input = App.MakePdf("three.pdf", 3), output = App.TempPath("three-other-viewer.pdf");
+		App.WithAnotherViewer(() => App.Run(() => Assert.True(Apply(true, input, output).IsDisposed)));
+		Assert.Equal(new[] { 1, 1, 1 }, TemplatePlaces(output));
+	}
+
+	[Fact]
 	public void BackgroundPutsTheTemplateUnderEveryPage()
 	{
 		string input = App.MakePdf("three.pdf", 3), output = App.TempPath("three-background.pdf");

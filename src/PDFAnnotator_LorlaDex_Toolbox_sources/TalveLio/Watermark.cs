@@ -160,19 +160,23 @@ namespace TalveLio
 
 			// Get the registry subkey.
 			RegistryKey rk=Registry.ClassesRoot;
-			rk=rk.OpenSubKey("AcroExch.Document.7\\shell\\open\\command",true);
+			rk=rk.OpenSubKey("AcroExch.Document.7\\shell\\open\\command",false);
+			if(rk==null) return strPath;
 			lpathName=rk.GetValue("").ToString();
 			String strFullPath=lpathName.Remove(0,1);
 			int index=strFullPath.IndexOf(theFile);
 			if(index<0){
 				rk=Registry.ClassesRoot;
-				rk=rk.OpenSubKey("AcroExch.Document.7\\shell\\read\\command",true);
+				rk=rk.OpenSubKey("AcroExch.Document.7\\shell\\read\\command",false);
+				if(rk==null) return strPath;
 				lpathName=rk.GetValue("").ToString();
 				strFullPath=lpathName.Remove(0,1);
 				index=strFullPath.IndexOf(theFile);
 			}
-			strPath=strFullPath.Remove(index,strFullPath.Length-index);
-			strPath+=theFile;
+			if(index>=0){
+				strPath=strFullPath.Remove(index,strFullPath.Length-index);
+				strPath+=theFile;
+			}
 			// Close the key.
 			rk.Close();  
 			return strPath;
@@ -210,12 +214,12 @@ namespace TalveLio
 
 			// Get the registry subkey.
 			RegistryKey rk=Registry.LocalMachine;
-			rk=rk.OpenSubKey("Software\\GPL Ghostscript\\8.56",true);
+			rk=rk.OpenSubKey("Software\\GPL Ghostscript\\8.56",false);
 			if(rk!=null){
 				lpathName=rk.GetValue("GS_DLL").ToString();
 				String strFullPath=lpathName;
 				int index=strFullPath.IndexOf(theFile);
-				strPath=strFullPath.Remove(index,strFullPath.Length-index);
+				if(index>=0) strPath=strFullPath.Remove(index,strFullPath.Length-index);
 				rk.Close();  
 			}
 			return strPath;
@@ -578,7 +582,7 @@ namespace TalveLio
 			PROCESS_INFORMATION info = new PROCESS_INFORMATION();
 			if(CreateProcess(null,cmd,IntPtr.Zero,IntPtr.Zero,false,0,IntPtr.Zero,strPath,
 				ref sinfo,out info)){
-				WaitForSingleObject(info.hProcess,10000);
+				WaitForSingleObject(info.hProcess,0xFFFFFFFF); // INFINITE: until pdftk has written the output
 				CloseHandle(info.hProcess);    
 				CloseHandle(info.hThread);
 
