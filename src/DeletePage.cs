@@ -1119,6 +1119,18 @@ namespace TalveLio
                     Password dlgPassword = new Password(szInput);
                     if (dlgPassword.ShowDialog() == DialogResult.OK)
                     {
+                        try
+                        {
+                            // the user password opens the file without the owner's rights, which pdftk's decryption gives
+                            PdfReader readerP = new PdfReader(szInput, StrToByteArray(dlgPassword.currentPass));
+                            bRequireOwnerPass = !readerP.IsOpenedWithFullPermissions;
+                            readerP.Close();
+                        }
+                        catch
+                        {
+                            // a wrong password
+                            return null;
+                        }
                         return dlgPassword.currentPass;
                     }
                     else

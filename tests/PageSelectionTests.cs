@@ -119,6 +119,14 @@ public class PageSelectionTests
 	public void APdfThatNeedsAPasswordToOpenIsAskedForItAndConverted()
 	{
 		string input = App.MakePdf("locked.pdf", 3, "user", "owner"), output = App.TempPath("locked-2.pdf");
+		App.PasswordAnswer = "wrong";
+		App.Run(() => Confirm(Open(input, output), "radioButtonDelete", "textBoxDeleteRange", "2"));
+		Assert.Equal(new[] { Text("RequirePass") }, App.Messages.ToArray());
+		Assert.False(File.Exists(output));
+		// the user password: pdftk decrypts the file for the output
+		App.PasswordAnswer = "user";
+		App.Run(() => Confirm(Open(input, output), "radioButtonDelete", "textBoxDeleteRange", "2"));
+		AssertOutput(output, null, 1, 3);
 		App.PasswordAnswer = "owner";
 		App.Run(() => Confirm(Open(input, output), "radioButtonDelete", "textBoxDeleteRange", "2"));
 		AssertOutput(output, "owner", 1, 3);
