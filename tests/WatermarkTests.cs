@@ -72,15 +72,20 @@ public class WatermarkTests
 	}
 
 	[Fact]
-	public void ApplyAsksForTheInputAndTheOutput()
+	public void ApplyAsksForTheInputAndTheOutputAndReportsWhatPdftkCannotStamp()
 	{
-		string input = App.MakePdf("three.pdf", 3);
+		string input = App.MakePdf("three.pdf", 3), locked = App.MakePdf("locked.pdf", 3, "user", "owner");
+		string output = App.TempPath("locked-watermark.pdf");
 		App.Messages.Clear();
 		App.Run(() =>
 		{
 			Apply(true, "", "x.pdf").Close();
 			Apply(true, input, "").Close();
+			Apply(true, App.TempPath("missing.pdf"), "x.pdf").Close();
+			Apply(true, locked, output).Close();
 		});
-		Assert.Equal(new[] { "Please give the input file.", "Please give the output file." }, App.Messages.ToArray());
+		Assert.Equal(new[] { "Please give the input file.", "Please give the output file.", "The input file does not exist.",
+			"The file could not be converted." }, App.Messages.ToArray());
+		Assert.False(File.Exists(output));
 	}
 }

@@ -544,6 +544,11 @@ namespace TalveLio
 				this.textBoxInputFile.Focus();
 				return;
 			}
+			if(!File.Exists(InputFile)){
+				System.Windows.Forms.MessageBox.Show(m_ResourceManager.GetString("MsgFileNotExist"), szTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				this.textBoxInputFile.Focus();
+				return;
+			}
 			String pdftkInputFile=System.IO.Path.GetTempFileName();
 			File.Copy(InputFile,pdftkInputFile,true);
 
@@ -585,6 +590,12 @@ namespace TalveLio
 				WaitForSingleObject(info.hProcess,0xFFFFFFFF); // INFINITE: until pdftk has written the output
 				CloseHandle(info.hProcess);    
 				CloseHandle(info.hThread);
+
+				// pdftk writes no output when it fails, as on an encrypted input
+				if(!File.Exists(pdftkOutputFile)){
+					System.Windows.Forms.MessageBox.Show(m_ResourceManager.GetString("MsgFailConvert"), szTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					return;
+				}
 
 				// Copy temp file to output file
 				File.Copy(pdftkOutputFile,OutputFile,true);
