@@ -117,8 +117,9 @@ public class SubmitServerTests
 		Submit(Fdf(form), null);
 		Submit(Fdf(tmp), saved);
 		Assert.True(File.Exists(saved));
+		Assert.Equal(2, App.Messages.Count);
 		Assert.StartsWith("System.ArgumentOutOfRangeException", App.Messages[0]);
-		Assert.Equal(new[] { "Invalid File Name." }, App.Messages.GetRange(1, App.Messages.Count - 1).ToArray());
+		Assert.Equal("Invalid File Name.", App.Messages[1]);
 	}
 
 	[Fact]
