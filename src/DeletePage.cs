@@ -212,7 +212,7 @@ namespace TalveLio
             this.radioButtonDelete.Size = new System.Drawing.Size(144, 24);
             this.radioButtonDelete.TabIndex = 13;
             this.radioButtonDelete.Text = "Delete a range of Page:";
-            this.radioButtonDelete.CheckedChanged += new System.EventHandler(this.radioButton1_CheckedChanged);
+            this.radioButtonDelete.CheckedChanged += new System.EventHandler(this.radioButtonDelete_CheckedChanged);
             // 
             // radioButtonSelect
             // 
@@ -221,7 +221,7 @@ namespace TalveLio
             this.radioButtonSelect.Size = new System.Drawing.Size(144, 24);
             this.radioButtonSelect.TabIndex = 14;
             this.radioButtonSelect.Text = "Select a range of Page:";
-            this.radioButtonSelect.CheckedChanged += new System.EventHandler(this.radioButton2_CheckedChanged);
+            this.radioButtonSelect.CheckedChanged += new System.EventHandler(this.radioButtonSelect_CheckedChanged);
             // 
             // groupBox1
             // 
@@ -327,7 +327,7 @@ namespace TalveLio
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "DeletePage";
             this.Text = "Page Selection";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.DeletePage_Load);
             this.groupBox1.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.axAcroPDF1)).EndInit();
             this.panel1.ResumeLayout(false);
@@ -341,7 +341,7 @@ namespace TalveLio
         private void UpdateUI()
         {
 
-            label1.Text = m_ResourceManager.GetString("groupInput"); ;
+            label1.Text = m_ResourceManager.GetString("groupInput");
             label3.Text = m_ResourceManager.GetString("groupOutput");
             label2.Text = m_ResourceManager.GetString("pagePreview");
 
@@ -391,7 +391,7 @@ namespace TalveLio
         }
 
         private static string szTitle = "LorlaDex Form Filler";
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void DeletePage_Load(object sender, System.EventArgs e)
 		{
             iWidth = this.Width - 340;
             iHeight = this.Height - 180;
@@ -416,9 +416,8 @@ namespace TalveLio
             if(key!= null)
             {
                 res = key.GetValue("GS_DLL").ToString();
-                String iRes = res;
-                int iPos = iRes.IndexOf(strPos);
-                if (iPos >= 0) szPath = iRes.Remove(iPos, iRes.Length - iPos);
+                int iPos = res.IndexOf(strPos);
+                if (iPos >= 0) szPath = res.Remove(iPos, res.Length - iPos);
                 key.Close();
             }
             return szPath;
@@ -483,7 +482,7 @@ namespace TalveLio
                     int pagestart;
                     int pageend;
 
-                    str = split[i].Substring(0, split[i].IndexOf("-")).ToString();
+                    str = split[i].Substring(0, split[i].IndexOf("-"));
                     start = split[i].IndexOf("-");
                     len = split[i].Length;
                     end = len - start - 1;
@@ -493,7 +492,7 @@ namespace TalveLio
                         return null;
                     }
                     pagestart = Convert.ToInt32(str);
-                    str = split[i].Substring(start + 1, end).ToString();
+                    str = split[i].Substring(start + 1, end);
                     pageend = Convert.ToInt32(str);
 
                     if (pageend > lastPage)
@@ -933,13 +932,13 @@ namespace TalveLio
         }
 
         
-		private void radioButton1_CheckedChanged(object sender, System.EventArgs e)
+		private void radioButtonDelete_CheckedChanged(object sender, System.EventArgs e)
 		{
 			textBoxDeleteRange.Enabled = true;
 			textBoxSelectRange.Enabled = false;
 		}
 
-		private void radioButton2_CheckedChanged(object sender, System.EventArgs e)
+		private void radioButtonSelect_CheckedChanged(object sender, System.EventArgs e)
 		{
 			textBoxDeleteRange.Enabled = false;
 			textBoxSelectRange.Enabled = true;
@@ -1164,7 +1163,7 @@ namespace TalveLio
                 }
                 else
                 {
-                    MessageBox.Show((string)m_ResourceManager.GetString("MsgPDFNeed"), szTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(m_ResourceManager.GetString("MsgPDFNeed"), szTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     
                 }
             }
