@@ -193,13 +193,7 @@ namespace TalveLio
 			String lpathName=GetAdobeReaderPath();
 			String cmdLine="\"" + lpathName + "\" \"" +theFileName + "\"";
 
-			String strCmdLine=cmdLine;
-			IntPtr processAttribute = default(IntPtr);    
-			IntPtr threadAttribute = default(IntPtr);    
-			bool inheritHandle = false;    
-			int creationFlag = 0;    
-			IntPtr environment = default(IntPtr);    
-			CreateProcess(null,strCmdLine,processAttribute,threadAttribute,inheritHandle,(uint)creationFlag,environment,null,
+			CreateProcess(null,cmdLine,IntPtr.Zero,IntPtr.Zero,false,0,IntPtr.Zero,null,
 				ref sinfo,out pinfo); 
 		}
 
@@ -217,9 +211,8 @@ namespace TalveLio
 			rk=rk.OpenSubKey("Software\\GPL Ghostscript\\8.56",false);
 			if(rk!=null){
 				lpathName=rk.GetValue("GS_DLL").ToString();
-				String strFullPath=lpathName;
-				int index=strFullPath.IndexOf(theFile);
-				if(index>=0) strPath=strFullPath.Remove(index,strFullPath.Length-index);
+				int index=lpathName.IndexOf(theFile);
+				if(index>=0) strPath=lpathName.Remove(index,lpathName.Length-index);
 				rk.Close();  
 			}
 			return strPath;
