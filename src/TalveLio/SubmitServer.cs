@@ -131,15 +131,9 @@ namespace TalveLio
             STARTUPINFO si = new STARTUPINFO();
             acPath = GetAdobeReaderPath();
             string commandLine = "\"" + acPath + "\" \"" + theFileName + "\"";
-            string fullPathToCmd = commandLine;
-            IntPtr lpProcessAttributes= IntPtr.Zero;
-            IntPtr lpThreadAttributes= IntPtr.Zero;
-            bool bInheritHandles= false;
-            int dwCreationFlags= 0;
-            IntPtr lpEnvironment= IntPtr.Zero;
       
 			PROCESS_INFORMATION pCmdPI = new PROCESS_INFORMATION();
-            CreateProcess(null, fullPathToCmd , lpProcessAttributes, lpThreadAttributes, bInheritHandles, (uint)dwCreationFlags, lpEnvironment,  null, ref si, out pCmdPI);
+            CreateProcess(null, commandLine, IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, null, ref si, out pCmdPI);
         }
 
         private void ShowFileNameError() {
@@ -236,11 +230,7 @@ namespace TalveLio
             // no drive letter (Mono on Linux): the path itself, less the ':' that RunServer put after its first folder
             if (szInputString.IndexOf(":\\") != 1) return "/" + szInputString.Replace(":\\", "/").Replace("\\", "/").TrimStart('/');
                 
-            string newString = szInputString.Replace("\\", "/");
-            string newString2 = newString.Remove(0,2);
-            string newString3 = newString2.Insert(0, driveName);
-            
-            return newString3;
+            return szInputString.Replace("\\", "/").Remove(0,2).Insert(0, driveName);
         }
 
         //Removes the /UF key in FDF, to support the Reformat NotesData action sent from IBM Notes Form
@@ -289,8 +279,8 @@ namespace TalveLio
             StreamWriter sw = new StreamWriter(fs, Encoding.GetEncoding("iso-8859-1"));
             strContent = (theData.Remove(0, iIndex));
                    
-            string driveName = "/" + TmpFileName.ToString()[0];
-            string driveName2 = "/" + OrigFileName.ToString()[0];
+            string driveName = "/" + TmpFileName[0];
+            string driveName2 = "/" + OrigFileName[0];
 
             newString = URLtoPath(TmpFileName, driveName);
             string endString = URLtoPath(OrigFileName, driveName2);
@@ -306,14 +296,12 @@ namespace TalveLio
                     strEnd = endStr.Remove(iPos, 18);
 
                     //convert the "Off" button value into "0"
-                    string newStr2 = strContent;
                     string szOldStr = @">Off</value";
                     string szNewStr = @">0</value";
                     while( true ) {
                             iPos = strContent.IndexOf(szOldStr);
                             if (iPos > 0) {
-                                    newStr2 = strContent.Replace( szOldStr, szNewStr );
-                                    strContent = newStr2;
+                                    strContent = strContent.Replace( szOldStr, szNewStr );
                             } else {
                                     break;
                             }
@@ -333,13 +321,12 @@ namespace TalveLio
 
         }
 
-        public bool SaveXFDFasOutput(string theData, string filter, string sstring, string type) {
+        public bool SaveXFDFasOutput(string theData, string filter, string szContentBegin, string type) {
 
             int iIndex;
             string strContent;
             string newString;
             string newString1;
-            string szContentBegin;
             
             System.Windows.Forms.Form frmSaveDialog = new System.Windows.Forms.Form();
             frmSaveDialog.TopMost = true;
@@ -369,12 +356,11 @@ namespace TalveLio
                                 FileStream fs = new FileStream(Saved_XFDF_FileName, FileMode.Create);
                                 StreamWriter sw = new StreamWriter(fs, Encoding.GetEncoding("iso-8859-1"));
                                 
-                                szContentBegin = sstring;
                                 iIndex = theData.IndexOf(szContentBegin);
                                 strContent = theData.Remove(0, iIndex);
                         
-                                string driveName = "/" + TmpFileName.ToString()[0];
-                                string driveName2 = "/" + OrigFileName.ToString()[0];
+                                string driveName = "/" + TmpFileName[0];
+                                string driveName2 = "/" + OrigFileName[0];
 
                                 newString = URLtoPath(TmpFileName, driveName);
                                 newString1 = URLtoPath(OrigFileName, driveName2);
@@ -394,14 +380,12 @@ namespace TalveLio
                                                 strEnd = newString3.Remove(iPos, 18);
 
                                                 //convert the "Off" button value into "0"
-                                                string newStr2 = strContent;
                                                 string szOldStr = @">Off</value";
                                                 string szNewStr = @">0</value";
                                                 while( true ) {
                                                         iPos = strContent.IndexOf(szOldStr);
                                                         if (iPos > 0) {
-                                                                newStr2 = strContent.Replace( szOldStr, szNewStr );
-                                                                strContent = newStr2;
+                                                                strContent = strContent.Replace( szOldStr, szNewStr );
                                                         } else {
                                                                 break;
                                                         }
@@ -427,14 +411,12 @@ namespace TalveLio
                                                 strEnd = newString3.Remove(iPos, 18);
 
                                                 //convert the "Off" button value into "0"
-                                                string newStr2 = strContent;
                                                 string szOldStr = @">Off</value";
                                                 string szNewStr = @">0</value";
                                                 while( true ) {
                                                         iPos = strContent.IndexOf(szOldStr);
                                                         if (iPos > 0) {
-                                                                newStr2 = strContent.Replace( szOldStr, szNewStr );
-                                                                strContent = newStr2;
+                                                                strContent = strContent.Replace( szOldStr, szNewStr );
                                                         } else {
                                                                 break;
                                                         }
@@ -583,9 +565,9 @@ namespace TalveLio
                                         OrigFileName = (string)mainForm.Invoke(new GetOrigFileNameDelegate(GetOrigFileName), new object[] { TmpFileName });	
 
                                         string filter = "FDF files (*.fdf)|*.fdf";
-                                        string sstring = @"%FDF";
+                                        string szContentBegin = @"%FDF";
 
-                                        if(SaveXFDFasOutput(hs, filter, sstring, "fdf")) {
+                                        if(SaveXFDFasOutput(hs, filter, szContentBegin, "fdf")) {
                                                 
                                                 bEmailAsAttachment = (bool)mainForm.Invoke(new GetEmailAsAttachmentDelegate(GetEmailAsAttachment));
                                                 if(bEmailAsAttachment) {
@@ -611,9 +593,9 @@ namespace TalveLio
                                         if(iOutputFormat == 4) {
 
                                                 string filter = "XFDF files (*.xfdf)|*.xfdf";
-                                                string sstring = @"<?xml";
+                                                string szContentBegin = @"<?xml";
 
-                                                if(SaveXFDFasOutput(hs, filter, sstring, "xfdf")) {
+                                                if(SaveXFDFasOutput(hs, filter, szContentBegin, "xfdf")) {
                                                         bEmailAsAttachment = (bool)mainForm.Invoke(new GetEmailAsAttachmentDelegate(GetEmailAsAttachment));
                                                         if(bEmailAsAttachment) {
                                                             SendFileTo.MAPI.SendMail(Saved_XFDF_FileName, null);
