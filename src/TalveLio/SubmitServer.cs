@@ -268,7 +268,7 @@ namespace TalveLio
             string strTmpName;
             string strContent;
             string xfdfTempFilename;
-            string newString;
+            string strTmpPath;
 
             string szContentBegin = @"<?xml";
             
@@ -282,18 +282,18 @@ namespace TalveLio
             string driveName = "/" + TmpFileName[0];
             string driveName2 = "/" + OrigFileName[0];
 
-            newString = URLtoPath(TmpFileName, driveName);
-            string endString = URLtoPath(OrigFileName, driveName2);
+            strTmpPath = URLtoPath(TmpFileName, driveName);
+            string strOrigPath = URLtoPath(OrigFileName, driveName2);
 
-            byte[] utf8bytes = Encoding.GetEncoding("utf-8").GetBytes(endString);
-            string endStr = Encoding.GetEncoding("iso-8859-1").GetString(utf8bytes);
-            string strEnd;
+            byte[] utf8bytes = Encoding.GetEncoding("utf-8").GetBytes(strOrigPath);
+            string strEncodedOrigPath = Encoding.GetEncoding("iso-8859-1").GetString(utf8bytes);
+            string strFormPath;
 
             int iPos;
-            iPos = endStr.IndexOf(@"_ConvertFormButton.");
+            iPos = strEncodedOrigPath.IndexOf(@"_ConvertFormButton.");
             if (iPos > 0) {
                     //remove suffix _ConvertFormButton.pdf1
-                    strEnd = endStr.Remove(iPos, 18);
+                    strFormPath = strEncodedOrigPath.Remove(iPos, 18);
 
                     //convert the "Off" button value into "0"
                     string szOldStr = @">Off</value";
@@ -307,10 +307,10 @@ namespace TalveLio
                             }
                     }
             } else {
-                    strEnd = endStr;
+                    strFormPath = strEncodedOrigPath;
             }
       
-            string XFDFFilledDataString = strContent.Replace(newString, strEnd);
+            string XFDFFilledDataString = strContent.Replace(strTmpPath, strFormPath);
             sw.Write(XFDFFilledDataString);
             sw.Close();
             sw = null;
@@ -325,8 +325,8 @@ namespace TalveLio
 
             int iIndex;
             string strContent;
-            string newString;
-            string newString1;
+            string strTmpPath;
+            string strOrigPath;
             
             System.Windows.Forms.Form frmSaveDialog = new System.Windows.Forms.Form();
             frmSaveDialog.TopMost = true;
@@ -362,22 +362,22 @@ namespace TalveLio
                                 string driveName = "/" + TmpFileName[0];
                                 string driveName2 = "/" + OrigFileName[0];
 
-                                newString = URLtoPath(TmpFileName, driveName);
-                                newString1 = URLtoPath(OrigFileName, driveName2);
+                                strTmpPath = URLtoPath(TmpFileName, driveName);
+                                strOrigPath = URLtoPath(OrigFileName, driveName2);
                                 
                                 // verify the type for removing the /UF key
                                 if(type == @"fdf") {
                                         string strFinalFDFFile;
                                         string strFDFEncoding = GetFDFEncoding(theData);
-                                        byte[] to_encoding = Encoding.GetEncoding(strFDFEncoding).GetBytes(newString1);
-                                        string newString3 = Encoding.GetEncoding("iso-8859-1").GetString(to_encoding);
+                                        byte[] to_encoding = Encoding.GetEncoding(strFDFEncoding).GetBytes(strOrigPath);
+                                        string strEncodedOrigPath = Encoding.GetEncoding("iso-8859-1").GetString(to_encoding);
                             
-                                        string strEnd;
+                                        string strFormPath;
                                         int iPos;
-                                        iPos = newString3.IndexOf(@"_ConvertFormButton.");
+                                        iPos = strEncodedOrigPath.IndexOf(@"_ConvertFormButton.");
                                         if (iPos > 0) {
                                                 //remove suffix _ConvertFormButton.pdf1
-                                                strEnd = newString3.Remove(iPos, 18);
+                                                strFormPath = strEncodedOrigPath.Remove(iPos, 18);
 
                                                 //convert the "Off" button value into "0"
                                                 string szOldStr = @">Off</value";
@@ -391,24 +391,24 @@ namespace TalveLio
                                                         }
                                                 }
                                         } else {
-                                                strEnd = newString3;
+                                                strFormPath = strEncodedOrigPath;
                                         }
                           
-                                        string FDFFilledDataString = strContent.Replace(newString, strEnd);
+                                        string FDFFilledDataString = strContent.Replace(strTmpPath, strFormPath);
                                         strFinalFDFFile = RemoveFDF_UF_Key(FDFFilledDataString);
                                         sw.Write(strFinalFDFFile);
                                         
                                 } else {
 
-                                        byte[] to_encoding = Encoding.GetEncoding("utf-8").GetBytes(newString1);
-                                        string newString3 = Encoding.GetEncoding("iso-8859-1").GetString(to_encoding);
+                                        byte[] to_encoding = Encoding.GetEncoding("utf-8").GetBytes(strOrigPath);
+                                        string strEncodedOrigPath = Encoding.GetEncoding("iso-8859-1").GetString(to_encoding);
                                 
-                                        string strEnd;
+                                        string strFormPath;
                                         int iPos;
-                                        iPos = newString3.IndexOf(@"_ConvertFormButton.");
+                                        iPos = strEncodedOrigPath.IndexOf(@"_ConvertFormButton.");
                                         if (iPos > 0) {
                                                 //remove suffix _ConvertFormButton.pdf1
-                                                strEnd = newString3.Remove(iPos, 18);
+                                                strFormPath = strEncodedOrigPath.Remove(iPos, 18);
 
                                                 //convert the "Off" button value into "0"
                                                 string szOldStr = @">Off</value";
@@ -422,10 +422,10 @@ namespace TalveLio
                                                         }
                                                 }
                                         } else {
-                                                strEnd = newString3;
+                                                strFormPath = strEncodedOrigPath;
                                         }
                           
-                                        string XFDFFilledDataString = strContent.Replace(newString, strEnd);
+                                        string XFDFFilledDataString = strContent.Replace(strTmpPath, strFormPath);
                                         sw.Write(XFDFFilledDataString);
                                 }
 
@@ -557,11 +557,11 @@ namespace TalveLio
                                         int iPos = hs.IndexOf(@"/F(");
                                         int iPos2 = iPos < 0 ? -1 : hs.IndexOf(".tmp", iPos);
                                         if (iPos2 < 0) { s.Close(); ShowFileNameError(); continue; }
-                                        string back2 = hs.Substring(iPos + @"/F(".Length + 1, iPos2 + 4 - (iPos + @"/F(".Length + 1 ));
-                                        back2 = back2.Replace("/", "\\");
-                                        int iPos3 = back2.IndexOf("\\");
-                                        back2 = back2.Insert(iPos3, ":");
-                                        TmpFileName = back2;
+                                        string strTmpPath = hs.Substring(iPos + @"/F(".Length + 1, iPos2 + 4 - (iPos + @"/F(".Length + 1 ));
+                                        strTmpPath = strTmpPath.Replace("/", "\\");
+                                        int iPos3 = strTmpPath.IndexOf("\\");
+                                        strTmpPath = strTmpPath.Insert(iPos3, ":");
+                                        TmpFileName = strTmpPath;
                                         OrigFileName = (string)mainForm.Invoke(new GetOrigFileNameDelegate(GetOrigFileName), new object[] { TmpFileName });	
 
                                         string filter = "FDF files (*.fdf)|*.fdf";
@@ -583,11 +583,11 @@ namespace TalveLio
                                         int iPos = hs.IndexOf(@"f href=""");
                                         int iPos2 = hs.IndexOf(".tmp");
                                         if (iPos < 0 || iPos2 < 0) { s.Close(); ShowFileNameError(); continue; }
-                                        string back2 = hs.Substring(iPos + @"f href=""".Length + 1, iPos2 + 4 - (iPos + @"f href=""".Length + 1 ));
-                                        back2 = back2.Replace("/", "\\");
-                                        int iPos3 = back2.IndexOf("\\");
-                                        back2 = back2.Insert(iPos3, ":");
-                                        TmpFileName = back2;
+                                        string strTmpPath = hs.Substring(iPos + @"f href=""".Length + 1, iPos2 + 4 - (iPos + @"f href=""".Length + 1 ));
+                                        strTmpPath = strTmpPath.Replace("/", "\\");
+                                        int iPos3 = strTmpPath.IndexOf("\\");
+                                        strTmpPath = strTmpPath.Insert(iPos3, ":");
+                                        TmpFileName = strTmpPath;
                                         OrigFileName = (string)mainForm.Invoke(new GetOrigFileNameDelegate(GetOrigFileName), new object[] { TmpFileName });
 
                                         if(iOutputFormat == 4) {
