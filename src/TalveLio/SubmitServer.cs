@@ -328,8 +328,6 @@ namespace TalveLio
             string strTmpPath;
             string strOrigPath;
             
-            System.Windows.Forms.Form frmSaveDialog = new System.Windows.Forms.Form();
-            frmSaveDialog.TopMost = true;
             mainForm.Invoke(new MyBringToFrontDelegate(MyBringToFront));
 
             SaveFileDialog saveFileDialog1 = new SaveFileDialog();
@@ -455,8 +453,6 @@ namespace TalveLio
 
         public bool SavePDF() {
 
-            System.Windows.Forms.Form frmSaveDialog = new System.Windows.Forms.Form();
-            frmSaveDialog.TopMost = true;
             mainForm.Invoke(new MyBringToFrontDelegate(MyBringToFront));
 
             SaveFileDialog saveFileDialog1 = new SaveFileDialog();
